@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace WindowsPhonePCApp.Views
+{
+    public partial class PhoneStatusView : UserControl
+    {
+        public PhoneStatusView()
+        {
+            InitializeComponent();
+        }
+    }
+}
