@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Castor.Telemetry;
 using Xunit;
 
@@ -11,18 +13,58 @@ namespace Tests
         private static readonly string TelemetryFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "telemetry.xml");
 
         [Fact]
-        public void LoggedEventsAreKeptOnDiskWhenTheUploadFails()
+        public void LoggedEventsAreUploadedAndLeaveTheStorage()
         {
+            var telemetry = StoreServer.Telemetry;
+            var before = Directory.Exists(telemetry) ? Directory.GetFiles(telemetry) : new string[0];
             File.Delete(TelemetryFile);
             var logger = new TelemetryLogger();
-            logger.Log(new Dictionary<string, string> { { "clientOs", "test os" } }, TelemetryEvents.Startup, true);
-            logger.Close();
+            logger.Log(new Dictionary<string, string> { { "model", "test phone" } }, TelemetryEvents.Install, true);
+
+            string[] received = { };
+            for (var i = 0; i < 100 && (received.Length == 0 || StoredEntries(logger) > 0); i++)
+            {
+                Thread.Sleep(100);
+                received = Directory.Exists(telemetry) ? Directory.GetFiles(telemetry).Except(before).ToArray() : received;
+            }
+
+            var body = File.ReadAllText(Assert.Single(received));
+            Assert.StartsWith("<ClientInstRequest><CID>", body);
+            Assert.Contains("<T>Event.Install</T>", body);
+            Assert.Contains("{\"Client\":\"WPAssist\", \"Version\":\"", body);
+            Assert.Contains("\"model\":\"test phone\",\"ip\":\"127.0.0.1\"}", body);
+            Assert.Equal(0, StoredEntries(logger));
+        }
+
+        [Fact]
+        public void LoggedEventsAreKeptOnDiskWhenTheUploadFails()
+        {
+            var port = StoreServer.Port;
+            File.Delete(TelemetryFile);
+            StoreServer.UseProxy(StoreServer.FreePort());
+            try
+            {
+                var logger = new TelemetryLogger();
+                logger.Log(new Dictionary<string, string> { { "clientOs", "test os" } }, TelemetryEvents.Startup, true);
+                Thread.Sleep(500);
+                logger.Close();
+            }
+            finally
+            {
+                StoreServer.UseProxy(port);
+            }
 
             var storage = new LogStorage(TelemetryFile);
             var entries = storage.RetrieveUnsubmittedEntries(10);
             Assert.Single(entries);
             Assert.Contains("<T>Event.Startup</T>", entries[0].LogContent);
             Assert.Contains("\"clientOs\":\"test os\"", entries[0].LogContent);
+        }
+
+        private static int StoredEntries(TelemetryLogger logger)
+        {
+            logger.Close();
+            return new LogStorage(TelemetryFile).Count;
         }
 
         [Fact]
