@@ -1,9 +1,11 @@
+using AlrolixDeviceManagerLibrary;
 using Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using DeviceManagerFactory = AlrolixDeviceManagerLibrary.AlrolixDeviceManagerFactory;
 
 namespace Device
 {
@@ -28,8 +30,6 @@ namespace Device
                 {
                     Thread managerThread = new Thread(new ThreadStart(() =>
                     {
-                        Thread.CurrentThread.SetApartmentState(ApartmentState.MTA);
-
                         IDeviceEnumerationListener listener = new DeviceEnumerationListener();
                         try
                         {
@@ -42,6 +42,7 @@ namespace Device
                         }
                     }));
 
+                    managerThread.SetApartmentState(ApartmentState.MTA);
                     managerThread.Start();
                     managerThread.Join();
                 }
