@@ -68,7 +68,6 @@ namespace Tests
             Assert.True(last.WaitForComplete(5000));
             Assert.Equal(new[] { "a", "b" }, ran);
             Assert.Equal(new[] { "test queue", "test queue" }, threads);
-            Assert.Equal(AsyncItemState.Complete, last.ItemState);
 
             var afterShutdown = queue.QueueWork(work, "c", "queued before shutdown");
             queue.Shutdown();

@@ -10,6 +10,7 @@ using WindowsPhonePCApp.Framework;
 using WindowsPhonePCApp.Localization;
 using WindowsPhonePCApp.Services;
 using WindowsPhonePCApp.ViewModels;
+using DIContainer = Shared.Dependency;
 
 namespace WindowsPhonePCApp
 {
@@ -96,7 +97,7 @@ namespace WindowsPhonePCApp
             // Exception handling for ignore exceptions in UI Thread
             this.Dispatcher.UnhandledException += new DispatcherUnhandledExceptionEventHandler(OnDispatcherUnhandledException);
             DIContainer.Resolve<IUpdateService>().StartUpdateListener();
-            this.logService.TelemetryLog("clientOs", Environment.OSVersion.ToString(), TelemetryEvents.Other);
+            this.logService.TelemetryLog("clientOs", Environment.OSVersion.ToString(), TelemetryEvents.Startup);
             base.OnStartup(e);
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq.Expressions;
 using System.Windows.Input;
+using WindowsPhonePCApp.Commands;
 using WindowsPhonePCApp.Utility;
 
 namespace WindowsPhonePCApp.Framework
@@ -8,7 +9,7 @@ namespace WindowsPhonePCApp.Framework
     /// <summary>
     ///     The base class for ViewModel
     /// </summary>
-    public abstract class ViewModel : ObservableObject
+    public abstract partial class ViewModel : ObservableObject
     {
         protected ICommand GetCommand(Action execute, Func<bool> canExecute = null)
         {

@@ -410,7 +410,7 @@ namespace WindowsPhonePCApp.Services
         private bool IsAppTaskRunning(AppInstallTask appInstallTask)
         {
             return appInstallTask.Status == InstallTaskState.Downloading ||
-                    appInstallTask.Status == InstallTaskState.InPause ||
+                    appInstallTask.Status == InstallTaskState.Pausing ||
                     appInstallTask.Status == InstallTaskState.Transferring ||
                     appInstallTask.Status == InstallTaskState.WaitForDownload ||
                     appInstallTask.Status == InstallTaskState.WaitForTransfer;
@@ -641,7 +641,7 @@ namespace WindowsPhonePCApp.Services
                         {
                             appInstallTask.Status = InstallTaskState.DeviceNotReady;
                         }
-                        appInstallTask.InstallFrom = InstallFrom.Local;
+                        appInstallTask.InstallFrom = InstallFrom.DownloadView;
                         appInstallTask.Progress = 80;
                     }   
                 }, appInstallTask);
@@ -816,7 +816,7 @@ namespace WindowsPhonePCApp.Services
                 //only update the app version when user press continue button or tile is new
                 if (appMetadata != null &&
                     string.Compare(appMetadata.AppVersion, appInstallTask.AppVersion) != 0 &&
-                    appInstallTask.Status != InstallTaskState.InPause)
+                    appInstallTask.Status != InstallTaskState.Pausing)
                 {
                     appInstallTask.Progress = 0;
                     appInstallTask.ReceivedBytes = 0;
@@ -874,7 +874,7 @@ namespace WindowsPhonePCApp.Services
                 try
                 {
                     appInstallTask.Locker.EnterWriteLock();
-                    if (appInstallTask.Status == InstallTaskState.InPause)
+                    if (appInstallTask.Status == InstallTaskState.Pausing)
                     {
                         appInstallTask.Status = InstallTaskState.Paused;
                         continue;
@@ -900,7 +900,7 @@ namespace WindowsPhonePCApp.Services
                 {
                     appInstallTask.Locker.EnterWriteLock();
                     //if downloading task is canceled, change task status.
-                    if (appInstallTask.Status == InstallTaskState.InPause)
+                    if (appInstallTask.Status == InstallTaskState.Pausing)
                     {
                         //if the task are delete when downloading, just clear the waste.
                         if (!appInstallTasks.Contains(appInstallTask))
@@ -1054,7 +1054,7 @@ namespace WindowsPhonePCApp.Services
                             logContent.Add("model", deviceService.Device.ManufacturerModelID);
                             logContent.Add("deviceOs", deviceService.PhoneOSVersion.ToString());
                             logContent.Add("deviceId", deviceService.Device.WinMoDeviceId);
-                            logService.TelemetryLog(logContent, TelemetryEvents.AppStoreInstall);
+                            logService.TelemetryLog(logContent, TelemetryEvents.Install);
                         }
                     }
                     else

@@ -125,7 +125,7 @@ namespace WindowsPhonePCApp.Services
                             appInstallTask.IsSelected = false;
                             appInstallTask.TotalBytes = totalBytes;
                             appInstallTask.ReceivedBytes = receivedBytes;
-                            appInstallTask.Status = (receivedBytes < totalBytes || totalBytes == 0) ? InstallTaskState.WaitForDownload : InstallTaskState.Installed;
+                            appInstallTask.Status = (receivedBytes < totalBytes || totalBytes == 0) ? InstallTaskState.WaitForDownload : InstallTaskState.DownloadCompleted;
                             appInstallTask.ImgSrc = imgSrc;
 
                             appInstallTask.Progress = appInstallTask.TotalBytes > 0 ? (int)(appInstallTask.ReceivedBytes * 80 / appInstallTask.TotalBytes) : 0;

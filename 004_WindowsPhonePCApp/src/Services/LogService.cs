@@ -163,7 +163,7 @@ namespace WindowsPhonePCApp.Services {
 			if (logLevel >= LogLevel.Warn) {
 				var data = new System.Collections.Generic.Dictionary<string, string>();
 				data.Add("exception", string.Format(format, args));
-				this.TelemetryLog(data, TelemetryEvents.AppException, true);
+				this.TelemetryLog(data, TelemetryEvents.Crash, true);
 			}
 		}
 

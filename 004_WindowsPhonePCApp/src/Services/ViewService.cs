@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using WindowsPhonePCApp.Framework;
 using WindowsPhonePCApp.Utility;
+using DIContainer = Shared.Dependency;
 
 namespace WindowsPhonePCApp.Services
 {

@@ -26,7 +26,7 @@ namespace WindowsPhonePCApp.ViewModels
                 {
                     if (!string.IsNullOrEmpty(feedback))
                     {
-                        logService.TelemetryLog("contact", contact, "feedback", feedback, TelemetryEvents.UserComments);
+                        logService.TelemetryLog("contact", contact, "feedback", feedback, TelemetryEvents.SubmitFeedback);
                     }
                 });
             }

@@ -1,0 +1,7 @@
+namespace WindowsPhonePCApp.Services
+{
+    public interface IAppDownloadService
+    {
+        void Run(AppDownloadTask appDownloadTask);
+    }
+}
