@@ -34,6 +34,7 @@ namespace Tests
             Dependency.RegisterType<IAppRepositoryService, AppRepositoryService>(true);
             Dependency.RegisterType<IDeviceService, DeviceService>(true);
             Dependency.RegisterType<IAppDownloadService, AppDownloadService>(true);
+            Dependency.RegisterType<IViewService, ViewService>(true);
             Dependency.RegisterType<ISerializationService, SerializationService>(true);
             Dependency.RegisterInstance<ILogService>(Log);
             Dependency.Resolve<ISettingService>().SetAppDefaultFolder(Folder);

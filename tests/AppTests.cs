@@ -130,6 +130,7 @@ namespace Tests
             using (var app = new AppHost())
             {
                 var service = app.Service;
+                var list = Dependency.Resolve<DownloadViewModel>();
                 int activeWhileDownloading = 0;
                 bool couldPause = false, couldStart = true;
                 service.AppInstallTasks.CollectionChanged += (sender, e) =>
@@ -165,11 +166,14 @@ namespace Tests
                 Assert.True(service.CanCopyInstall(small));
                 Assert.False(service.CanTaskPause(small));
 
-                service.ContinueSelectedTasks();
+                Assert.True(list.IsActionEnabled);
+                Assert.False(list.IsSelectedAll);
+                list.ContinueInstallTasks.Execute(null);
                 AppHost.WaitFor(() => large.Status == InstallTaskState.DeviceNotReady);
 
                 small.IsSelected = true;
-                service.TransferInstallSelectedTasks();
+                Assert.True(list.IsSelectedAll);
+                list.CopyInstallTasks.Execute(null);
                 Assert.All(service.AppInstallTasks, t => Assert.Equal(InstallFrom.DownloadView, t.InstallFrom));
                 Assert.All(service.AppInstallTasks, t => Assert.Equal(InstallTaskState.DeviceNotReady, t.Status));
 

@@ -55,6 +55,8 @@ namespace Tests
             var manager = DeviceManager.CreateInstance();
             var device = Phones.Enumerate(manager).Single(c => c.ChangeType == DeviceChangeType.Added).Device;
             Assert.Equal(DeviceState.DeviceLocked, device.State);
+            Assert.Equal("8.10.14219.341", device.FirmwareVersion);
+            Assert.Empty(device.StorageDevices);
 
             var unlocked = new ManualResetEvent(false);
             manager.DeviceListChanged += (sender, e) => { if (e.ChangeType == DeviceChangeType.ContentChanged && e.Device == device) unlocked.Set(); };
@@ -62,7 +64,7 @@ namespace Tests
 
             Assert.True(unlocked.WaitOne(5000));
             Assert.Equal(DeviceState.Ready, device.State);
-            Assert.Equal("NOKIA RM-400", device.ManufacturerModelID);
+            Assert.Equal(1000000UL, device.StorageDevices["Phone"].FreeBytes);
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace Device
             this.valuesFactory = valuesFactory;
             DeviceID = endpoint.DeviceId;
             StorageDevices = new Dictionary<string, StorageDevice>();
-            State = endpoint.IsLocked ? DeviceState.DeviceLocked : ReadDevice();
+            State = ReadDevice();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -117,7 +117,7 @@ namespace Device
         }
 
         /// <summary>
-        /// Reads the phone's properties and storage; Unhealthy when the phone can't be read.
+        /// Reads the phone's properties and, unless it is locked, its storage; Unhealthy when the phone can't be read.
         /// </summary>
         private DeviceState ReadDevice()
         {
@@ -132,6 +132,11 @@ namespace Device
                 {
                     BatteryLevel = batteryLevel;
                     OnPropertyChanged("BatteryLevel");
+                }
+
+                if (endpoint.IsLocked)
+                {
+                    return DeviceState.DeviceLocked;
                 }
 
                 ulong totalBytes, freeBytes;

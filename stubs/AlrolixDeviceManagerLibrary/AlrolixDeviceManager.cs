@@ -5,7 +5,7 @@
 //                        BatteryLevel (percent), Storage.<name>=<capacity in bytes> (e.g. Storage.Phone)
 //   storage/<name>/      what that storage holds: free bytes are its capacity less the size of these files
 //   DeviceImage_200.png  the phone's image
-//   locked               present while the phone is locked
+//   locked               present while the phone is locked: its properties can be read, not its storage or image
 namespace AlrolixDeviceManagerLibrary
 {
     using System;
@@ -151,7 +151,6 @@ namespace AlrolixDeviceManagerLibrary
 
         public string GetProperty(string name)
         {
-            this.ThrowIfLocked();
             string value;
             this.ReadProperties().TryGetValue(name, out value);
             return value;
@@ -159,6 +158,7 @@ namespace AlrolixDeviceManagerLibrary
 
         public void GetStorageCapacity(string storage, out ulong totalBytes, out ulong freeBytes)
         {
+            this.ThrowIfLocked();
             totalBytes = ulong.Parse(this.GetProperty("Storage." + storage) ?? "0");
             var folder = Directory.CreateDirectory(Path.Combine(this.folder, "storage", storage));
             var used = (ulong)folder.GetFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);

@@ -6,32 +6,11 @@ namespace WindowsPhonePCApp.Commands
     /// <summary>
     /// A command that runs an action, when its predicate (if any) allows it.
     /// </summary>
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        private readonly Action execute;
-        private readonly Func<bool> canExecute;
-
         public RelayCommand(Action execute, Func<bool> canExecute = null)
+            : base(execute == null ? null : new Action<object>(parameter => execute()), canExecute == null ? null : new Predicate<object>(parameter => canExecute()))
         {
-            if (execute == null)
-            {
-                throw new ArgumentNullException("execute");
-            }
-
-            this.execute = execute;
-            this.canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(object parameter)
-        {
-            return canExecute == null || canExecute();
-        }
-
-        public void Execute(object parameter)
-        {
-            execute();
         }
     }
 
