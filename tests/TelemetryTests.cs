@@ -10,14 +10,12 @@ namespace Tests
 {
     public class TelemetryTests
     {
-        private static readonly string TelemetryFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "telemetry.xml");
-
         [Fact]
         public void LoggedEventsAreUploadedAndLeaveTheStorage()
         {
             var telemetry = StoreServer.Telemetry;
             var before = Directory.Exists(telemetry) ? Directory.GetFiles(telemetry) : new string[0];
-            File.Delete(TelemetryFile);
+            File.Delete(Telemetry.KeptFile);
             var logger = new TelemetryLogger();
             logger.Log(new Dictionary<string, string> { { "model", "test phone" } }, TelemetryEvents.Install, true);
 
@@ -40,7 +38,7 @@ namespace Tests
         public void LoggedEventsAreKeptOnDiskWhenTheUploadFails()
         {
             var port = StoreServer.Port;
-            File.Delete(TelemetryFile);
+            File.Delete(Telemetry.KeptFile);
             StoreServer.UseProxy(StoreServer.FreePort());
             try
             {
@@ -54,7 +52,7 @@ namespace Tests
                 StoreServer.UseProxy(port);
             }
 
-            var storage = new LogStorage(TelemetryFile);
+            var storage = new LogStorage(Telemetry.KeptFile);
             var entries = storage.RetrieveUnsubmittedEntries(10);
             Assert.Single(entries);
             Assert.Contains("<T>Event.Startup</T>", entries[0].LogContent);
@@ -64,7 +62,7 @@ namespace Tests
         private static int StoredEntries(TelemetryLogger logger)
         {
             logger.Close();
-            return new LogStorage(TelemetryFile).Count;
+            return new LogStorage(Telemetry.KeptFile).Count;
         }
 
         [Fact]

@@ -17,7 +17,6 @@ namespace Device
         private readonly IDeviceEndpoint endpoint;
         private readonly IPortableDeviceValuesFactory valuesFactory;
         private readonly ManualResetEvent shutdownEvent = new ManualResetEvent(false);
-        private Thread unlockWatcher;
 
         public Device(IDeviceEndpoint endpoint, IPortableDeviceValuesFactory valuesFactory)
         {
@@ -54,7 +53,7 @@ namespace Device
         /// </summary>
         public void NotifyWhenUnlockedAsync()
         {
-            unlockWatcher = new Thread(() =>
+            var unlockWatcher = new Thread(() =>
             {
                 while (!shutdownEvent.WaitOne(UnlockPollMilliseconds))
                 {
@@ -145,7 +144,7 @@ namespace Device
                 if (!StorageDevices.TryGetValue(PhoneStorage, out storage) || storage.TotalBytes != totalBytes || storage.FreeBytes != freeBytes)
                 {
                     StorageDevices = new Dictionary<string, StorageDevice>(StorageDevices);
-                    StorageDevices[PhoneStorage] = new StorageDevice { Name = PhoneStorage, TotalBytes = totalBytes, FreeBytes = freeBytes };
+                    StorageDevices[PhoneStorage] = new StorageDevice { TotalBytes = totalBytes, FreeBytes = freeBytes };
                     OnPropertyChanged("StorageDevices");
                 }
 

@@ -36,8 +36,6 @@ namespace Device
     /// </summary>
     public class StorageDevice
     {
-        public string Name { get; set; }
-
         public ulong TotalBytes { get; set; }
 
         public ulong FreeBytes { get; set; }
