@@ -236,7 +236,7 @@ namespace Tests
                 feedback.SubmitFeedBack.Execute(null);
                 app.Log.Info("info {0}", marker);
                 app.Log.Error(new InvalidOperationException("error " + marker));
-                AppHost.WaitFor(() => File.ReadAllLines(logFile).Count(l => l.Contains(marker)) == 2);
+                AppHost.WaitFor(() => File.Exists(logFile) && File.ReadAllLines(logFile).Count(l => l.Contains(marker)) == 2);
             }
 
             var lines = File.ReadAllLines(logFile).Where(l => l.Contains(marker)).ToList();
