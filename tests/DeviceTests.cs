@@ -57,7 +57,10 @@ namespace Tests
             Assert.Equal(DeviceState.DeviceLocked, device.State);
             Assert.Equal("8.10.14219.341", device.FirmwareVersion);
             Assert.Empty(device.StorageDevices);
+            Assert.Equal(0, device.BatteryLevel);
 
+            var changed = new List<string>();
+            device.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
             var unlocked = new ManualResetEvent(false);
             manager.DeviceListChanged += (sender, e) => { if (e.ChangeType == DeviceChangeType.ContentChanged && e.Device == device) unlocked.Set(); };
             File.Delete(Path.Combine(folder, "locked"));
@@ -65,6 +68,8 @@ namespace Tests
             Assert.True(unlocked.WaitOne(5000));
             Assert.Equal(DeviceState.Ready, device.State);
             Assert.Equal(1000000UL, device.StorageDevices["Phone"].FreeBytes);
+            Assert.Contains("BatteryLevel", changed);
+            Assert.Equal(76, device.BatteryLevel);
         }
 
         [Fact]

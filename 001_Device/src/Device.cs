@@ -116,7 +116,7 @@ namespace Device
         }
 
         /// <summary>
-        /// Reads the phone's properties and, unless it is locked, its storage; Unhealthy when the phone can't be read.
+        /// Reads the phone's properties and, unless it is locked, its battery and storage; Unhealthy when the phone can't be read.
         /// </summary>
         private DeviceState ReadDevice()
         {
@@ -126,16 +126,16 @@ namespace Device
                 ManufacturerModelID = endpoint.GetProperty("ManufacturerModelID");
                 FirmwareVersion = endpoint.GetProperty("FirmwareVersion");
 
+                if (endpoint.IsLocked)
+                {
+                    return DeviceState.DeviceLocked;
+                }
+
                 var batteryLevel = int.Parse(endpoint.GetProperty("BatteryLevel") ?? "0");
                 if (batteryLevel != BatteryLevel)
                 {
                     BatteryLevel = batteryLevel;
                     OnPropertyChanged("BatteryLevel");
-                }
-
-                if (endpoint.IsLocked)
-                {
-                    return DeviceState.DeviceLocked;
                 }
 
                 ulong totalBytes, freeBytes;

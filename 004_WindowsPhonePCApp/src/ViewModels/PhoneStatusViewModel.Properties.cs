@@ -59,6 +59,7 @@ namespace WindowsPhonePCApp.ViewModels
             set
             {
                 this.phoneOSVersion = value;
+                NotifyPropertyChanged( () => PhoneOSVersion );
                 if ( false == string.IsNullOrEmpty( this.phoneOSVersion ) )
                 {
                     deviceService.PhoneOSVersion = DeviceOsVersion.CreateInstance( this.phoneOSVersion );
