@@ -26,11 +26,11 @@ namespace Shared
     }
 
     /// <summary>
-    /// Filters applied to the files that are enumerated
+    /// Filters applied to the files and directories that are enumerated
     /// </summary>
     public class SearchFilters {
         /// <summary>
-        /// Files having any of these attributes are skipped
+        /// Files and directories having any of these attributes are skipped
         /// </summary>
         public FileAttributes ExcludedAttributes { get; set; }
     }

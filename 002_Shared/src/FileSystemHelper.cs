@@ -158,7 +158,7 @@ namespace Shared
             }
 
             var fullPath = MakeLongFilename(path);
-            return new DirectoryEnumerable(this, fullPath, searchPattern, searchOption);
+            return new DirectoryEnumerable(this, fullPath, searchPattern, searchOption, searchFilters);
         }
 
         /// <summary>
@@ -225,7 +225,7 @@ namespace Shared
                 
             var fullPath = MakeLongFilename(path);
                 
-            using (var enumerator = new DirectoryEnumerable(this, fullPath, "*", SearchOption.TopDirectoryOnly).GetEnumerator()) {
+            using (var enumerator = new DirectoryEnumerable(this, fullPath, "*", SearchOption.TopDirectoryOnly, null).GetEnumerator()) {
                 while (enumerator.MoveNext()) {
                     var current = enumerator.Current;
                     if (!DeleteDirectory(current.FullName)) {
@@ -278,6 +278,10 @@ namespace Shared
                     throw new ArgumentException("Invalid path specified: " + path);
                 }
                 str2 = str2 + Path.DirectorySeparatorChar;
+            } else if (num == 1) {
+                // a relative path, or one rooted without a drive letter: its first folder may not exist either
+                str2 = Path.GetPathRoot(path);
+                num = 0;
             }
                 
             for (var i = num; i < strArray.Length; i++) {

@@ -8,21 +8,23 @@ namespace Shared.FileSystem {
       private readonly string path;
       private readonly string filter;
       private readonly SearchOption searchOption;
+      private readonly SearchFilters searchFilters;
 
-      public DirectoryEnumerable(IFileSystemHelper fileSystemHelper, string path, string filter, SearchOption searchOption) {
+      public DirectoryEnumerable(IFileSystemHelper fileSystemHelper, string path, string filter, SearchOption searchOption, SearchFilters searchFilters) {
          this.fileSystemHelper = fileSystemHelper;
          this.path = path;
          this.filter = filter;
          this.searchOption = searchOption;
+         this.searchFilters = searchFilters;
       }
 
       public IEnumerator<IFileSystemData> GetEnumerator()
       {
-         return new DirectoryEnumerator(fileSystemHelper, path, filter, searchOption);
+         return new DirectoryEnumerator(fileSystemHelper, path, filter, searchOption, searchFilters);
       }
 
       IEnumerator IEnumerable.GetEnumerator() {
-         return new DirectoryEnumerator(fileSystemHelper, path, filter, searchOption);
+         return new DirectoryEnumerator(fileSystemHelper, path, filter, searchOption, searchFilters);
       }
    }
 }

@@ -11,17 +11,19 @@ namespace Shared.FileSystem {
       private string path;
       private string filter;
       private SearchOption searchOption;
+      private SearchFilters searchFilters;
       private Stack<SearchContext> contextStack;
       private SearchContext currentContext;
       private SafeFindHandle hndFindFile;
       private Win32FindFileInfo win32FileInfo;
       private Win32FindFileInfo tempWin32FileInfo = new Win32FindFileInfo();
 
-      public DirectoryEnumerator(IFileSystemHelper fileSystemHelper, string path, string filter, SearchOption searchOption) {
+      public DirectoryEnumerator(IFileSystemHelper fileSystemHelper, string path, string filter, SearchOption searchOption, SearchFilters searchFilters) {
          this.fileSystemHelper = fileSystemHelper;
          this.path = path;
          this.filter = filter;
          this.searchOption = searchOption;
+         this.searchFilters = searchFilters;
 
          this.currentContext = new SearchContext(path);
 
@@ -54,81 +56,89 @@ namespace Shared.FileSystem {
       }
 
       public bool MoveNext() {
-         if (currentContext.AreItemsLeft) {
-            // do the find next or find first thing
-            if (hndFindFile == null) {
-               var longPath = FileSystemHelper.MakeLongFilename(Path.Combine(path, filter));
-               hndFindFile = NativeMethods.FindFirstFile(longPath, tempWin32FileInfo);
-               currentContext.AreItemsLeft = !hndFindFile.IsInvalid;
-            } else {
-               currentContext.AreItemsLeft = NativeMethods.FindNextFile(hndFindFile, tempWin32FileInfo);
-               if (!currentContext.AreItemsLeft) {
-                  var hrForLastWin32Error = (uint) Marshal.GetHRForLastWin32Error();
-                  if (hrForLastWin32Error != 2147942418) {
-                     Marshal.ThrowExceptionForHR((int) hrForLastWin32Error);
+         // a loop, not recursion: skipping many entries must not deepen the stack
+         while (true) {
+            if (currentContext.AreItemsLeft) {
+               // do the find next or find first thing
+               if (hndFindFile == null) {
+                  var longPath = FileSystemHelper.MakeLongFilename(Path.Combine(path, filter));
+                  hndFindFile = NativeMethods.FindFirstFile(longPath, tempWin32FileInfo);
+                  currentContext.AreItemsLeft = !hndFindFile.IsInvalid;
+               } else {
+                  currentContext.AreItemsLeft = NativeMethods.FindNextFile(hndFindFile, tempWin32FileInfo);
+                  if (!currentContext.AreItemsLeft) {
+                     var hrForLastWin32Error = (uint) Marshal.GetHRForLastWin32Error();
+                     if (hrForLastWin32Error != 2147942418) {
+                        Marshal.ThrowExceptionForHR((int) hrForLastWin32Error);
+                     }
                   }
                }
             }
+
+            // if there are still items left then do stuff
+            if (currentContext.AreItemsLeft) {
+               // skip any files
+               if ((tempWin32FileInfo.dwFileAttributes & FileAttributes.Directory) != FileAttributes.Directory) {
+                  continue;
+               }
+
+               // skip "." and ".." folders
+               if ((tempWin32FileInfo.cFileName == ".") || (tempWin32FileInfo.cFileName == "..")) {
+                  continue;
+               }
+
+               // skip the folders that the filters exclude
+               if ((searchFilters != null) && ((tempWin32FileInfo.dwFileAttributes & searchFilters.ExcludedAttributes) != 0)) {
+                  continue;
+               }
+
+               // Recursively search for subdirectories if necessary
+               if (searchOption == SearchOption.AllDirectories) {
+                  if (currentContext.SubdirectoriesToProcess == null) {
+                     currentContext.SubdirectoriesToProcess = new Stack<string>();
+                  }
+
+                  currentContext.SubdirectoriesToProcess.Push(Path.Combine(path, tempWin32FileInfo.cFileName));
+               }
+
+               win32FileInfo = tempWin32FileInfo;
+               tempWin32FileInfo = new Win32FindFileInfo();
+            } else {
+               // otherwise check if we should go into a subdir and park the original context
+               if (searchOption != SearchOption.AllDirectories) {
+                  return currentContext.AreItemsLeft;
+               }
+
+               if ((currentContext.SubdirectoriesToProcess != null) && (currentContext.SubdirectoriesToProcess.Count > 0)) {
+                  // go into the subdir
+                  var subDir = currentContext.SubdirectoriesToProcess.Pop();
+                  contextStack.Push(currentContext);
+
+                  path = subDir;
+                  if (hndFindFile != null) {
+                     hndFindFile.Close();
+                     hndFindFile = null;
+                  }
+
+                  currentContext = new SearchContext(path);
+
+                  continue;
+               }
+               if (contextStack.Count > 0) {
+                  currentContext = contextStack.Pop();
+                  path = currentContext.Path;
+
+                  if (hndFindFile != null) {
+                     hndFindFile.Close();
+                     hndFindFile = null;
+                  }
+
+                  continue;
+               }
+            }
+
+            return currentContext.AreItemsLeft;
          }
-
-         // if there are still items left then do stuff
-         if (currentContext.AreItemsLeft) {
-            // skip any files
-            if ((tempWin32FileInfo.dwFileAttributes & FileAttributes.Directory) != FileAttributes.Directory) {
-               return MoveNext();
-            }
-
-            // skip "." and ".." folders
-            if ((tempWin32FileInfo.cFileName == ".") || (tempWin32FileInfo.cFileName == "..")) {
-               return MoveNext();
-            }
-
-            // Recursively search for subdirectories if necessary
-            if (searchOption == SearchOption.AllDirectories) {
-               if (currentContext.SubdirectoriesToProcess == null) {
-                  currentContext.SubdirectoriesToProcess = new Stack<string>();
-               }
-
-               currentContext.SubdirectoriesToProcess.Push(Path.Combine(path, tempWin32FileInfo.cFileName));
-            }
-
-            win32FileInfo = tempWin32FileInfo;
-            tempWin32FileInfo = new Win32FindFileInfo();
-         } else {
-            // otherwise check if we should go into a subdir and park the original context
-            if (searchOption != SearchOption.AllDirectories) {
-               return currentContext.AreItemsLeft;
-            }
-
-            if ((currentContext.SubdirectoriesToProcess != null) && (currentContext.SubdirectoriesToProcess.Count > 0)) {
-               // go into the subdir
-               var subDir = currentContext.SubdirectoriesToProcess.Pop();
-               contextStack.Push(currentContext);
-
-               path = subDir;
-               if (hndFindFile != null) {
-                  hndFindFile.Close();
-                  hndFindFile = null;
-               }
-
-               currentContext = new SearchContext(path);
-
-               return MoveNext();
-            }
-            if (contextStack.Count > 0) {
-               currentContext = contextStack.Pop();
-               path = currentContext.Path;
-
-               if (hndFindFile != null) {
-                  hndFindFile.Close();
-                  hndFindFile = null;
-               }
-
-               return MoveNext();
-            }
-         }
-
-         return currentContext.AreItemsLeft;
       }
 
       public void Reset() {
@@ -136,6 +146,13 @@ namespace Shared.FileSystem {
             hndFindFile.Close();
             hndFindFile = null;
          }
+
+         // back to the root folder, as the constructor left it
+         while ((contextStack != null) && (contextStack.Count > 0)) {
+            currentContext = contextStack.Pop();
+         }
+         path = currentContext.Path;
+         currentContext = new SearchContext(path);
       }
 
       public void Dispose() {

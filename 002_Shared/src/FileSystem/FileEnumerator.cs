@@ -14,7 +14,7 @@ namespace Shared.FileSystem {
          IEnumerable<string> directories = new[] { path };
          if (searchOption == SearchOption.AllDirectories) {
             // the subdirectories, recursively, as the DirectoryEnumerator finds them
-            directories = directories.Concat(new DirectoryEnumerable(fileSystemHelper, path, "*", searchOption).Select(d => d.FullName));
+            directories = directories.Concat(new DirectoryEnumerable(fileSystemHelper, path, "*", searchOption, null).Select(d => d.FullName));
          }
 
          this.files = directories.SelectMany(d => FindFiles(d, filter, searchFilters)).GetEnumerator();
