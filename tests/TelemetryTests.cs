@@ -17,7 +17,7 @@ namespace Tests
             var before = Directory.Exists(telemetry) ? Directory.GetFiles(telemetry) : new string[0];
             File.Delete(Telemetry.KeptFile);
             var logger = new TelemetryLogger();
-            logger.Log(new Dictionary<string, string> { { "model", "test phone" } }, TelemetryEvents.Install, true);
+            logger.Log(new Dictionary<string, string> { { "comment", "a \"quoted\" ]]> value" }, { "model", "test phone" } }, TelemetryEvents.Install, true);
 
             string[] received = { };
             for (var i = 0; i < 100 && (received.Length == 0 || StoredEntries(logger) > 0); i++)
@@ -30,7 +30,7 @@ namespace Tests
             Assert.StartsWith("<ClientInstRequest><CID>", body);
             Assert.Contains("<T>Event.Install</T>", body);
             Assert.Contains("{\"Client\":\"WPAssist\", \"Version\":\"", body);
-            Assert.Contains("\"model\":\"test phone\",\"ip\":\"127.0.0.1\"}", body);
+            Assert.Contains("\"comment\":\"a \\\"quoted\\\" ]]\\u003e value\",\"model\":\"test phone\",\"ip\":\"127.0.0.1\"}", body);
             Assert.Equal(0, StoredEntries(logger));
         }
 
@@ -81,12 +81,15 @@ namespace Tests
             Assert.Equal("<E>second</E>", Assert.Single(sending).LogContent);
             Assert.Equal(2, storage.Count);
 
-            storage.AfterSent(false);
+            storage.AfterSent(sending, false);
             Assert.Equal(2, storage.Count);
             Assert.False(sending[0].IsBeingSent);
 
-            storage.RetrieveUnsubmittedEntries(1);
-            storage.AfterSent(true);
+            // posted as two groups: each result touches only its own group's entries
+            var inFlight = storage.RetrieveUnsubmittedEntries(10);
+            storage.AfterSent(inFlight.GetRange(1, 1), false);
+            Assert.True(inFlight[0].IsBeingSent);
+            storage.AfterSent(inFlight.GetRange(0, 1), true);
             Assert.Equal("<E>first</E>", Assert.Single(storage.RetrieveUnsubmittedEntries(10)).LogContent);
         }
     }

@@ -73,6 +73,13 @@ namespace Castor.Telemetry
             {
                 // ignored
             }
+            finally
+            {
+                if (rk != null)
+                {
+                    rk.Close();
+                }
+            }
         }
     }
 }

@@ -73,14 +73,14 @@ namespace Castor.Telemetry
                 try
                 {
                     HttpWebRequest httpRequest = callbackData.Request;
-                    Stream stream = httpRequest.EndGetRequestStream(asyncResult);
-
-                    stream.Write(callbackData.PostData, 0, callbackData.PostData.Length);
-                    stream.Close();
+                    using (Stream stream = httpRequest.EndGetRequestStream(asyncResult))
+                    {
+                        stream.Write(callbackData.PostData, 0, callbackData.PostData.Length);
+                    }
 
                     httpRequest.BeginGetResponse(GetResponseCallBack, callbackData);
                 }
-                catch (WebException ex)
+                catch (Exception ex) when (ex is WebException || ex is IOException)
                 {
                     if (null != PostDataComplete)
                     {

@@ -2,6 +2,7 @@ namespace Castor.Telemetry
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Threading;
@@ -38,8 +39,8 @@ namespace Castor.Telemetry
         public static LogStorageEntry Deserialize(string serializedString)
         {
             string[] parts = serializedString.Split(separator, StringSplitOptions.None);
-            string logContent = parts[0];
-            DateTime logTime = DateTime.Parse(parts[1]);
+            string logContent = string.Join(separator[0], parts, 0, parts.Length - 1);
+            DateTime logTime = DateTime.Parse(parts[parts.Length - 1], CultureInfo.CurrentCulture, DateTimeStyles.RoundtripKind);
 
             var logStorageEntry = new LogStorageEntry(logContent, logTime);
 
@@ -69,7 +70,7 @@ namespace Castor.Telemetry
         /// </returns>
         public string Serialize()
         {
-            return string.Format("{0}###{1}", LogContent, LogDateTime);
+            return string.Format("{0}###{1}", LogContent, LogDateTime.ToString("o", CultureInfo.InvariantCulture));
         }
     }
 
@@ -133,15 +134,23 @@ namespace Castor.Telemetry
         /// <summary>
         /// Called after send attempt on the store which has been retrieval before 
         /// </summary>
+        /// <param name="sentEntries">
+        /// The entries of the group that was posted.
+        /// </param>
         /// <param name="sentSuccessfully">
         /// The annotated.
         /// </param>
-        public void AfterSent(bool sentSuccessfully)
+        public void AfterSent(List<LogStorageEntry> sentEntries, bool sentSuccessfully)
         {
             lock (locker)
             {
                 for (int i = this.inMemoryLog.Count - 1; i >= 0; i--)
                 {
+                    if (!sentEntries.Contains(inMemoryLog[i]))
+                    {
+                        continue;
+                    }
+
                     if (sentSuccessfully)
                     {
                         if (inMemoryLog[i].IsBeingSent)
@@ -181,7 +190,7 @@ namespace Castor.Telemetry
                     {
                         this.inMemoryLog.RemoveAt(i);
                     }
-                    else
+                    else if (!this.inMemoryLog[i].IsBeingSent)
                     {
                         if (count >= max)
                         {

@@ -7,6 +7,7 @@ namespace Castor.Telemetry
     using System.Reflection;
     using System.Text;
     using System.Threading;
+    using System.Web;
 
     public class TelemetryLogger
     {
@@ -17,6 +18,8 @@ namespace Castor.Telemetry
         private readonly AutoResetEvent submitOneLogCompleteEvent;
 
         private string ip;
+
+        private List<LogStorageEntry> entriesBeingSent;
 
         private DateTime lastSent = new DateTime(1970,1,1);
 
@@ -112,6 +115,7 @@ namespace Castor.Telemetry
             List<LogStorageEntry> toBeSubmittedLogContents = this.logDataStorage.RetrieveUnsubmittedEntries(max);
 
             int count = 0;
+            int submitted = 0;
             StringBuilder group = new StringBuilder();
             foreach (LogStorageEntry entry in toBeSubmittedLogContents)
             {
@@ -121,8 +125,9 @@ namespace Castor.Telemetry
                 // Group in 10 events in case the message is too large to submit
                 if (count == Constants.EventsPerSubmit)
                 {
-                    this.Submit(group.ToString());
+                    this.Submit(group.ToString(), toBeSubmittedLogContents.GetRange(submitted, count));
                     group.Remove(0, group.Length);
+                    submitted += count;
                     count = 0;
                     this.submitOneLogCompleteEvent.WaitOne();
                 }
@@ -131,7 +136,8 @@ namespace Castor.Telemetry
             // See if there are anything not been sent
             if ((group.ToString()).Length > 0)
             {
-                this.Submit(group.ToString());
+                this.Submit(group.ToString(), toBeSubmittedLogContents.GetRange(submitted, count));
+                this.submitOneLogCompleteEvent.WaitOne();
             }
         }
 
@@ -141,9 +147,13 @@ namespace Castor.Telemetry
         /// <param name="logContent">
         /// The log content to be submitted
         /// </param>
-        private void Submit(string logContent)
+        /// <param name="entries">
+        /// The entries whose content it is
+        /// </param>
+        private void Submit(string logContent, List<LogStorageEntry> entries)
         {
             string payload = this.CreateGroupXmlPayload(logContent);
+            this.entriesBeingSent = entries;
 
             this.httpPostHelper.BeginPost(Constants.HostUrl, payload);
         }
@@ -159,7 +169,7 @@ namespace Castor.Telemetry
         /// </param>
         private void HttpPostHelperPostDataComplete(bool isSuccess, string errorMsg)
         {
-            this.logDataStorage.AfterSent(isSuccess);
+            this.logDataStorage.AfterSent(this.entriesBeingSent, isSuccess);
             this.submitOneLogCompleteEvent.Set();
         }
 
@@ -216,7 +226,7 @@ namespace Castor.Telemetry
             foreach (var keyValue in eventDataDict)
             {
                 var value = keyValue.Value ?? string.Empty;
-                sb.Append(string.Format("\"{0}\":\"{1}\",", keyValue.Key, value.Replace(Environment.NewLine, "")));
+                sb.Append(string.Format("\"{0}\":\"{1}\",", keyValue.Key, HttpUtility.JavaScriptStringEncode(value.Replace(Environment.NewLine, ""))));
             }
 
             sb.Append(string.Format("\"ip\":\"{0}\",", this.Ip));
