@@ -47,6 +47,12 @@ namespace Tests
                 Assert.Equal("2.5.0.0", small.AppVersion);
                 Assert.Equal("8.1.0", small.SupportedOsVersion.Single().ToString());
 
+                // a page without the app's version: the metadata is refused, the package still downloads
+                app.Service.AddInstallTasks(AppHost.StoreLink("download-unversioned", 1000, "8.1", ""), "Regular");
+                var unversioned = app.Service.AppInstallTasks.Single(t => t.Name == "download-unversioned");
+                AppHost.WaitFor(() => unversioned.Status == InstallTaskState.DeviceNotReady);
+                Assert.Equal("0.0.0", unversioned.AppVersion);
+
                 // paused while downloading, then continued: it resumes from its temp file
                 var link = AppHost.StoreLink("download-large", 3000000);
                 AppInstallTask large = null;

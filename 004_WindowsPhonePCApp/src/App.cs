@@ -22,6 +22,7 @@ namespace WindowsPhonePCApp
         private const int ApplicationReturnCodeAlreadyRunning = 1;
         private static readonly Mutex SingleInstanceMutex = new Mutex(true, @"FA98BDAC-FD2D-419A-92D5-1D6F3BCED20E");
         private readonly LogService logService;
+        private bool servicesRegistered;
 
         public App()
         {
@@ -30,6 +31,13 @@ namespace WindowsPhonePCApp
 
         protected override void OnExit(ExitEventArgs e)
         {
+            // a second instance leaves before it registers any service
+            if (!this.servicesRegistered)
+            {
+                base.OnExit(e);
+                return;
+            }
+
             DIContainer.Resolve<IAppInstallService>().Close();
             DIContainer.Resolve<IUpdateService>().StopUpdateListener();
             this.logService.Shutdown();
@@ -56,6 +64,7 @@ namespace WindowsPhonePCApp
                 if (HasRunningInstance())
                 {
                     base.OnExit(null);
+                    return;
                 }
 
                 #region Register Services
@@ -72,6 +81,7 @@ namespace WindowsPhonePCApp
                 DIContainer.RegisterInstance(Application.Current.Dispatcher);
                 DIContainer.RegisterInstance<ILogService>(logService);
                 DIContainer.RegisterInstance<IDeviceManager>(DeviceManager.CreateInstance());
+                this.servicesRegistered = true;
                 #endregion
 
                 Strings.Culture = Thread.CurrentThread.CurrentCulture;

@@ -31,9 +31,7 @@ namespace WindowsPhonePCApp
             {
                 result = Path.Combine(
                     SettingsDirectoryForApplication(true),
-                    manufacturerModelId);
-
-                result = string.Join("_", result.Split(Path.GetInvalidPathChars()));
+                    string.Join("_", manufacturerModelId.Split(Path.GetInvalidFileNameChars())));
 
                 deviceDirectories[manufacturerModelId] = result;
             }

@@ -5,7 +5,8 @@ app pages, XAP packages), the telemetry upload (www.bing.com/dict/xls.aspx) and 
 (ipquery.example/getrequestip). Free apps only: nothing is bought.
 
 The store serves the apps of a catalog folder: one subfolder an app, named by its guid, holding
-  app.txt      lines key=value: name, display, version, os (e.g. 8.0;8.1), type (default app), image
+  app.txt      lines key=value: name, display, version (empty: the page has no version tag), os (e.g. 8.0;8.1),
+               type (default app), image
   package.xap  the package's bytes
 Each telemetry POST body is kept as a file in the telemetry folder.
 
@@ -92,8 +93,10 @@ class Handler(BaseHTTPRequestHandler):
     def app_page(self, app):
         systems = "".join('<li itemprop="operatingSystems">Windows Phone %s</li>' % html.escape(v)
                           for v in app.get("os", "8.0").split(";") if v)
-        return ('<html><body><h1>%s</h1><span itemprop="softwareVersion">%s</span><ul>%s</ul></body></html>'
-                % (html.escape(app.get("display", app["name"])), html.escape(app.get("version", "1.0.0.0")), systems))
+        version = app.get("version", "1.0.0.0")  # an empty version: a page without the version tag
+        version = '<span itemprop="softwareVersion">%s</span>' % html.escape(version) if version else ""
+        return ('<html><body><h1>%s</h1>%s<ul>%s</ul></body></html>'
+                % (html.escape(app.get("display", app["name"])), version, systems))
 
     def store_page(self, culture):
         buttons = []

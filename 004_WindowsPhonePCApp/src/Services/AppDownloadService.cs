@@ -65,7 +65,8 @@ namespace WindowsPhonePCApp.Services
                         received = 0;
                     }
 
-                    task.TotalBytes = received + (ulong)response.ContentLength;
+                    // a response without a length (-1) leaves the total unknown (0)
+                    task.TotalBytes = response.ContentLength < 0 ? 0 : received + (ulong)response.ContentLength;
                     using (var file = new FileStream(tempFilePath, received > 0 ? FileMode.Append : FileMode.Create))
                     {
                         var buffer = new byte[64 * 1024];
@@ -75,11 +76,18 @@ namespace WindowsPhonePCApp.Services
                             file.Write(buffer, 0, read);
                             received += (ulong)read;
                             task.ReceivedBytes = received;
-                            task.Progress = (int)(received * 80 / task.TotalBytes);
+                            task.Progress = task.TotalBytes == 0 ? 0 : (int)(received * 80 / task.TotalBytes);
                             if (task.Status == InstallTaskState.Pausing)
                             {
                                 return;
                             }
+                        }
+
+                        // the total of a response without a length is known once all of it is received
+                        if (task.TotalBytes == 0)
+                        {
+                            task.TotalBytes = received;
+                            task.Progress = 80;
                         }
                     }
                 }

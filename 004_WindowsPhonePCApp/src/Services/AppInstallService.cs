@@ -208,6 +208,14 @@ namespace WindowsPhonePCApp.Services
             }
         }
 
+        private bool ContainsTask(AppInstallTask appInstallTask)
+        {
+            lock (appInstallTasks)
+            {
+                return appInstallTasks.Contains(appInstallTask);
+            }
+        }
+
         private AppInstallTask GetAppInstallTaskByFileName(string Name)
         {
             AppInstallTask task = null;
@@ -271,7 +279,9 @@ namespace WindowsPhonePCApp.Services
                 {
                     AppInstallTaskWriteLock(() =>
                         {
-                            if (IsAppTaskDownloadCompleted(item))
+                            if (IsAppTaskDownloadCompleted(item) ||
+                                item.Status == InstallTaskState.Transferring ||
+                                item.Status == InstallTaskState.WaitForTransfer)
                             {
                                 appTransferQueue.Remove(item);
                                 if (item.Status == InstallTaskState.Transferring)
@@ -903,7 +913,7 @@ namespace WindowsPhonePCApp.Services
                     if (appInstallTask.Status == InstallTaskState.Pausing)
                     {
                         //if the task are delete when downloading, just clear the waste.
-                        if (!appInstallTasks.Contains(appInstallTask))
+                        if (!ContainsTask(appInstallTask))
                         {
                             ClearInstallTaskWaste(appInstallTask);
                             appInstallTask.Dispose();
@@ -1029,7 +1039,7 @@ namespace WindowsPhonePCApp.Services
                 try
                 {
                     appInstallTask.Locker.EnterWriteLock();
-                    if (appInstallTasks.Contains(appInstallTask))
+                    if (ContainsTask(appInstallTask))
                     {
                         if (!isTransferSucceed)
                         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -79,7 +80,7 @@ namespace WindowsPhonePCApp.Services
 
                             try
                             {
-                                timeStamp = DateTime.Parse(timeStampStr);
+                                timeStamp = DateTime.Parse(timeStampStr, CultureInfo.CurrentCulture, DateTimeStyles.RoundtripKind);
                             }
                             catch (FormatException ex)
                             {
@@ -206,7 +207,7 @@ namespace WindowsPhonePCApp.Services
                 appEle.AppendChild(totalBytesEle);
 
                 var timeStampEle = appConfigurationDoc.CreateElement("TimeStamp");
-                timeStampEle.InnerText = task.TimeStamp.ToString();
+                timeStampEle.InnerText = task.TimeStamp.ToString("o", CultureInfo.InvariantCulture);
                 appEle.AppendChild(timeStampEle);
 
                 appConfigurationEle.AppendChild(appEle);

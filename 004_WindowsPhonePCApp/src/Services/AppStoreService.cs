@@ -31,8 +31,8 @@ namespace WindowsPhonePCApp.Services
 
             HttpWebRequest appInfoWebRequest = (HttpWebRequest)WebRequest.Create(appInfoUrl);
             appInfoWebRequest.CookieContainer = new CookieContainer();
-            appInfoWebRequest.Accept = "Accept:text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
-            appInfoWebRequest.UserAgent = "User-Agent:Mozilla/5.0 (Windows NT 5.1) AppleWebKit/535.1 (KHTML, like Gecko) Chrome/14.0.835.202 Safari/535.1";
+            appInfoWebRequest.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
+            appInfoWebRequest.UserAgent = "Mozilla/5.0 (Windows NT 5.1) AppleWebKit/535.1 (KHTML, like Gecko) Chrome/14.0.835.202 Safari/535.1";
 
             appInfoWebRequest.KeepAlive = true;
             appInfoWebRequest.ContentType = "application/x-www-form-urlencoded";
@@ -49,7 +49,7 @@ namespace WindowsPhonePCApp.Services
                             string appInfoWebResponseStr = streamReader.ReadToEnd();
 
                             GroupCollection appVersionGroups = appVersionRegex.Match(appInfoWebResponseStr).Groups;
-                            if (appVersionGroups.Count > 0)
+                            if (appVersionGroups[1].Success)
                             {
                                 appVersion = appVersionGroups[1].Value;
                             }
@@ -80,7 +80,7 @@ namespace WindowsPhonePCApp.Services
                     SupportedOSVersion = supportedOsVersions
                 };
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex is ArgumentException)
             {
                 logService.Error(ex);
                 return null;

@@ -60,7 +60,10 @@ namespace WindowsPhonePCApp.Services
                 {
                     while (!this.cancel.IsCancellationRequested)
                     {
-                        this.globalEventNewVersionDetected.WaitOne();
+                        if (WaitHandle.WaitAny(new[] { this.globalEventNewVersionDetected, this.cancel.Token.WaitHandle }) == 1)
+                        {
+                            break;
+                        }
                         this.globalEventNewVersionDetected.Reset();
 
                         this.dispatcher.BeginInvoke(
@@ -73,6 +76,9 @@ namespace WindowsPhonePCApp.Services
 
         public void Dispose()
         {
+            this.globalEventUpdateAccepted?.Close();
+            this.globalEventUpdateDenied?.Close();
+            this.globalEventNewVersionDetected?.Close();
             this.cancel.Dispose();
         }
     }

@@ -122,6 +122,10 @@ namespace WindowsPhonePCApp.ViewModels
 
             set
             {
+                if ( this.device != null )
+                {
+                    this.device.PropertyChanged -= OnDevicePropertyChanged;
+                }
                 this.device = value;
                 NotifyPropertyChanged( () => ManufacturerModelId );
                 deviceService.Device = device;

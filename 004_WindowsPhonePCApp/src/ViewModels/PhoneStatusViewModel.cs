@@ -143,6 +143,7 @@ namespace WindowsPhonePCApp.ViewModels
                 {
                     Device = devices[ 0 ];
                     Device.PropertyChanged += OnDevicePropertyChanged;
+                    Image = defaultImage;
 
                     State = Device.State;
 

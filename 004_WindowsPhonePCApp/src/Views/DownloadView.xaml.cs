@@ -25,7 +25,7 @@ namespace WindowsPhonePCApp.Views
         {
             this.sortByHeaderText = "TimeStamp";
             InitializeComponent();
-            this.DataContextChanged += ( sender, e ) => DownloadView_DataContextChanged();
+            this.DataContextChanged += ( sender, e ) => DownloadView_DataContextChanged( e );
             this.AppInstallTaskStatus.Loaded += ( sender, e ) => AppInstallTaskStatusViewLoaded();
         }
 
@@ -36,8 +36,13 @@ namespace WindowsPhonePCApp.Views
             AddSortDirectionIndicator( this.lastHeaderClicked, this.lastDirection );
         }
 
-        private void DownloadView_DataContextChanged()
+        private void DownloadView_DataContextChanged( DependencyPropertyChangedEventArgs e )
         {
+            if ( e.OldValue != null )
+            {
+                ( ( DownloadViewModel )e.OldValue ).appInstallService.AppInstallTasks.CollectionChanged -= ItemsSourceCollectionChanged;
+            }
+
             if ( this.DataContext != null )
             {
                 this.AppInstallTaskStatus.ItemsSource = this.ViewModel.appInstallService.AppInstallTasks;
