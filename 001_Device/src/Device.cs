@@ -107,7 +107,7 @@ namespace Device
                 }
             }
 
-            ReadDevice();
+            State = ReadDevice();
         }
 
         public void Shutdown()

@@ -3,6 +3,7 @@ using Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using DeviceManagerFactory = AlrolixDeviceManagerLibrary.AlrolixDeviceManagerFactory;
@@ -19,15 +20,16 @@ namespace Device
 
         public static IDeviceManager CreateInstance()
         {
-            // Make sure all the dependencies are registered before we use the Dependency class
-            // to resolve objects
-            RegisterDependencies();
-
             // Create the device manager in its own MTA thread since it's only purpose is to receive event messages.
             lock (singletonLock)
             {
                 if (manager == null)
                 {
+                    // Make sure all the dependencies are registered (once) before we use the Dependency class
+                    // to resolve objects
+                    RegisterDependencies();
+
+                    ExceptionDispatchInfo error = null;
                     Thread managerThread = new Thread(new ThreadStart(() =>
                     {
                         IDeviceEnumerationListener listener = new DeviceEnumerationListener();
@@ -35,16 +37,21 @@ namespace Device
                         {
                             manager = new DeviceManager(listener);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                             // we need to dispose our listener ourselves since the device manager will not do it
                             listener.Dispose();
+                            error = ExceptionDispatchInfo.Capture(ex);
                         }
                     }));
 
                     managerThread.SetApartmentState(ApartmentState.MTA);
                     managerThread.Start();
                     managerThread.Join();
+                    if (error != null)
+                    {
+                        error.Throw();
+                    }
                 }
             }
 
@@ -68,8 +75,8 @@ namespace Device
 
             AsyncQueue = new AsyncQueue("DeviceManager AsyncQueue");
 
-            DeviceManagerFactory factory = new DeviceManagerFactory();
-            IDeviceManagerStatics = (object)factory as IMtpDeviceManagerStatics;
+            deviceManagerFactory = new DeviceManagerFactory();
+            IDeviceManagerStatics = (object)deviceManagerFactory as IMtpDeviceManagerStatics;
             DeviceManagerObj = IDeviceManagerStatics.CurrentInstance;
             this.DeviceEnumerationListener = listener;
             this.DeviceEnumerationListener.EventArrived += this.OnConnectedDevicesChanged;
@@ -207,6 +214,8 @@ namespace Device
                 if (disposing)
                 {
                     Shutdown();
+                    this.DeviceEnumerationListener.EventArrived -= this.OnConnectedDevicesChanged;
+                    this.DeviceEnumerationListener.Dispose();
                 }
             }
 
