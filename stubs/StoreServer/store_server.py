@@ -93,10 +93,11 @@ class Handler(BaseHTTPRequestHandler):
     def app_page(self, app):
         systems = "".join('<li itemprop="operatingSystems">Windows Phone %s</li>' % html.escape(v)
                           for v in app.get("os", "8.0").split(";") if v)
-        version = app.get("version", "1.0.0.0")  # an empty version: a page without the version tag
-        version = '<span itemprop="softwareVersion">%s</span>' % html.escape(version) if version else ""
+        version = app.get("version", "1.0.0.0")
+        # an empty version: a page without the version tag
+        version_tag = '<span itemprop="softwareVersion">%s</span>' % html.escape(version) if version else ""
         return ('<html><body><h1>%s</h1>%s<ul>%s</ul></body></html>'
-                % (html.escape(app.get("display", app["name"])), version, systems))
+                % (html.escape(app.get("display", app["name"])), version_tag, systems))
 
     def store_page(self, culture):
         buttons = []

@@ -127,6 +127,10 @@ namespace WindowsPhonePCApp.ViewModels
                     this.device.PropertyChanged -= OnDevicePropertyChanged;
                 }
                 this.device = value;
+                if ( this.device != null )
+                {
+                    this.device.PropertyChanged += OnDevicePropertyChanged;
+                }
                 NotifyPropertyChanged( () => ManufacturerModelId );
                 deviceService.Device = device;
             }

@@ -142,7 +142,6 @@ namespace WindowsPhonePCApp.ViewModels
                 if ( Device == null || !devices.Contains( Device ) )
                 {
                     Device = devices[ 0 ];
-                    Device.PropertyChanged += OnDevicePropertyChanged;
                     Image = defaultImage;
 
                     State = Device.State;
