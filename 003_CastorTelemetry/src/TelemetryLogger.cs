@@ -229,7 +229,7 @@ namespace Castor.Telemetry
                 sb.Append(string.Format("\"{0}\":\"{1}\",", keyValue.Key, HttpUtility.JavaScriptStringEncode(value.Replace(Environment.NewLine, ""))));
             }
 
-            sb.Append(string.Format("\"ip\":\"{0}\",", this.Ip));
+            sb.Append(string.Format("\"ip\":\"{0}\",", HttpUtility.JavaScriptStringEncode(this.Ip)));
             string body = sb.ToString();
             body = body.TrimEnd(',');
             body += "}";
