@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq.Expressions;
 using WindowsPhonePCApp.Utility;
-using InpcBase = WindowsPhonePCApp.Framework.ObservableObject;
 
 namespace WindowsPhonePCApp.Framework
 {
@@ -11,7 +10,7 @@ namespace WindowsPhonePCApp.Framework
     /// This class is inherited by all ViewModels.  It provides support for
     /// <see cref="INotifyPropertyChanged"/>.
     /// </summary>
-    public abstract partial class ViewModel : InpcBase
+    public abstract partial class ViewModel : ObservableObject
     {
         /// <summary>
         /// Raises this object's PropertyChanged event.  This event is used to 
