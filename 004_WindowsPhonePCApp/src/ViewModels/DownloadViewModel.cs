@@ -46,7 +46,7 @@ namespace WindowsPhonePCApp.ViewModels {
 		}
 
 		private void OnAppInstallTaskItemClick(string message) {
-			if (message == "CF0EC49A-7012-4348-9B5C-5A1C9E5615FB") {
+			if (message == Messages.TaskIsSelectedChanged) {
 				this.SetSelectAllAndActionButtonStatus();
 			}
 		}

@@ -67,7 +67,7 @@ namespace WindowsPhonePCApp.ViewModels
         }
         private void OnWindowReady( string message )
         {
-            if ( "2E7DFA46-E981-4EC9-A497-FF6E1A0C44A4" == message )
+            if ( Messages.WindowReady == message )
             {
                 deviceManager.Startup( new WindowInteropHelper( Application.Current.MainWindow ).Handle );
             }

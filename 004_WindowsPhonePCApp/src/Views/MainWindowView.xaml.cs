@@ -18,7 +18,7 @@ namespace WindowsPhonePCApp.Views
 
         private void OnLoaded( object sender, RoutedEventArgs routedEventArgs )
         {
-            Messenger.Default.Send( "2E7DFA46-E981-4EC9-A497-FF6E1A0C44A4" );
+            Messenger.Default.Send( Messages.WindowReady );
         }
     }
 }

@@ -14,34 +14,34 @@ namespace WindowsPhonePCApp.Views
 
         private void GoHome(object sender, RoutedEventArgs e)
         {
-            Messenger.Default.Send("1006cd5f-a89d-4583-a4dd-a0413dd7945a");
+            Messenger.Default.Send(Messages.NavigationGoHome);
         }
 
         private void GoBack(object sender, RoutedEventArgs e)
         {
-            Messenger.Default.Send("856D996D-DAF4-4F4E-AFCE-F8936943E81A");
+            Messenger.Default.Send(Messages.NavigationGoBack);
         }
 
         private void GoForwards(object sender, RoutedEventArgs e)
         {
-            Messenger.Default.Send("46241BB6-ABC0-4606-9FFA-41284CB9AC47");
+            Messenger.Default.Send(Messages.NavigationGoForward);
         }
 
         private void Refresh(object sender, RoutedEventArgs e)
         {
-            Messenger.Default.Send("836C7538-297F-46D9-97D7-130DBC883AEE");
+            Messenger.Default.Send(Messages.NavigationRefresh);
         }
 
         private void RunScript(object sender, RoutedEventArgs e)
         {
-            Messenger.Default.Send("8BB31673-74F9-423B-AA2F-126EE7CD258D");
+            Messenger.Default.Send(Messages.RunDebugScript);
         }
 
         private void ScriptTextBox_OnKeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return)
             {
-                Messenger.Default.Send("8BB31673-74F9-423B-AA2F-126EE7CD258D");
+                Messenger.Default.Send(Messages.RunDebugScript);
             }
         }
     }
