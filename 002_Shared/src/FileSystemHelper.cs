@@ -225,19 +225,19 @@ namespace Shared
                 
             var fullPath = MakeLongFilename(path);
                 
-            using (var enumerator = new DirectoryEnumerable(this, fullPath, "*", SearchOption.TopDirectoryOnly, null).GetEnumerator()) {
-                while (enumerator.MoveNext()) {
-                    var current = enumerator.Current;
-                    if (!DeleteDirectory(current.FullName)) {
+            using (var directoryEnumerator = new DirectoryEnumerable(this, fullPath, "*", SearchOption.TopDirectoryOnly, null).GetEnumerator()) {
+                while (directoryEnumerator.MoveNext()) {
+                    var directory = directoryEnumerator.Current;
+                    if (!DeleteDirectory(directory.FullName)) {
                         return false;
                     }
                 }
             }
                 
-            using (var enumerator2 = new FileEnumerable(this, fullPath, "*", SearchOption.TopDirectoryOnly, null).GetEnumerator()) {
-                while (enumerator2.MoveNext()) {
-                    var current2 = enumerator2.Current;
-                    if (!DeleteFile(current2.FullName)) {
+            using (var fileEnumerator = new FileEnumerable(this, fullPath, "*", SearchOption.TopDirectoryOnly, null).GetEnumerator()) {
+                while (fileEnumerator.MoveNext()) {
+                    var file = fileEnumerator.Current;
+                    if (!DeleteFile(file.FullName)) {
                         return false;
                     }
                 }
@@ -261,33 +261,33 @@ namespace Shared
                 throw new ArgumentException("Path cannot be an empty string.");
             }
 
-            var num = 1;
-            var strArray = path.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
-            var str2 = strArray[0];
+            var firstFolderIndex = 1;
+            var folders = path.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
+            var currentPath = folders[0];
 
             if (path.StartsWith(@"\\", StringComparison.OrdinalIgnoreCase)) {
-                if (strArray.Length < 3) {
+                if (folders.Length < 3) {
                     throw new ArgumentException("Invalid path specified: " + path);
                 }
-                str2 = @"\\" + str2 + Path.DirectorySeparatorChar + strArray[1];
-                num = 2;
+                currentPath = @"\\" + currentPath + Path.DirectorySeparatorChar + folders[1];
+                firstFolderIndex = 2;
             }
             
-            if (str2.Contains(":")) {
-                if (strArray.Length < 2) {
+            if (currentPath.Contains(":")) {
+                if (folders.Length < 2) {
                     throw new ArgumentException("Invalid path specified: " + path);
                 }
-                str2 = str2 + Path.DirectorySeparatorChar;
-            } else if (num == 1) {
+                currentPath = currentPath + Path.DirectorySeparatorChar;
+            } else if (firstFolderIndex == 1) {
                 // a relative path, or one rooted without a drive letter: its first folder may not exist either
-                str2 = Path.GetPathRoot(path);
-                num = 0;
+                currentPath = Path.GetPathRoot(path);
+                firstFolderIndex = 0;
             }
                 
-            for (var i = num; i < strArray.Length; i++) {
-                str2 = Path.Combine(str2, strArray[i]);
-                var installPath = MakeLongFilename(str2);
-                if (!DirectoryExists(str2) && !NativeMethods.CreateDirectory(installPath, IntPtr.Zero)) {
+            for (var i = firstFolderIndex; i < folders.Length; i++) {
+                currentPath = Path.Combine(currentPath, folders[i]);
+                var longPath = MakeLongFilename(currentPath);
+                if (!DirectoryExists(currentPath) && !NativeMethods.CreateDirectory(longPath, IntPtr.Zero)) {
                     var result = Marshal.GetLastWin32Error();
                     throw new IOException("Could not create directory", result);
                 }
@@ -317,14 +317,14 @@ namespace Shared
             }
                 
             var builder = new StringBuilder(pathRoot, directory.Length);
-            var strArray = directory.Substring(pathRoot.Length).Split(new[] { Path.DirectorySeparatorChar });
+            var folders = directory.Substring(pathRoot.Length).Split(new[] { Path.DirectorySeparatorChar });
                 
-            foreach (var str2 in strArray) {
-                builder.Append(str2);
+            foreach (var folder in folders) {
+                builder.Append(folder);
 
-                var directory2 = builder.ToString();
-                if (!DirectoryExists(directory2)) {
-                    return directory2;
+                var candidate = builder.ToString();
+                if (!DirectoryExists(candidate)) {
+                    return candidate;
                 }
                 builder.Append(Path.DirectorySeparatorChar);
             }
