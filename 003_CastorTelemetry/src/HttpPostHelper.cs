@@ -11,7 +11,7 @@ namespace Castor.Telemetry
 
         public byte[] PostData { get; set; }
 
-        public string IdArryString { get; set; }
+        public string IdArrayString { get; set; }
     }
 
     public class HttpPostHelper

@@ -51,13 +51,13 @@ namespace WindowsPhonePCApp.Services
 
                         AppInstallTask appInstallTask = null;
 
-                        string markerStr = string.Empty, guidStr = string.Empty, nameStr = string.Empty, appDisplayNameStr = string.Empty, typeStr = string.Empty, verStr = string.Empty, supportedOsVerStr = string.Empty;
+                        string marketStr = string.Empty, guidStr = string.Empty, nameStr = string.Empty, appDisplayNameStr = string.Empty, typeStr = string.Empty, verStr = string.Empty, supportedOsVerStr = string.Empty;
                         string localFilePath = string.Empty, imgSrc = string.Empty;
                         string totalBytesStr = string.Empty;
                         UInt64 totalBytes = 0;
                         string timeStampStr = string.Empty;
 
-                        bool parseSucceed = TryGetString(appInfoNode, "Market", out markerStr) &&
+                        bool parseSucceed = TryGetString(appInfoNode, "Market", out marketStr) &&
                             TryGetString(appInfoNode, "GUID", out guidStr) &&
                             TryGetString(appInfoNode, "Name", out nameStr) &&
                             TryGetString(appInfoNode, "AppDisplayName", out appDisplayNameStr) &&
@@ -118,7 +118,7 @@ namespace WindowsPhonePCApp.Services
                                 supportedOsVersions.Add(DeviceOsVersion.CreateInstance(supportedOsVersionStr));
                             }
 
-                            appInstallTask = new AppInstallTask(markerStr, typeStr, guidStr, verStr,
+                            appInstallTask = new AppInstallTask(marketStr, typeStr, guidStr, verStr,
                                 supportedOsVersions,
                                 appDisplayNameStr, nameStr, timeStamp);
 

@@ -6,7 +6,7 @@ namespace WindowsPhonePCApp.Services
     {
         void NotifyUserAccepted();
 
-        void NotigyUserDenied();
+        void NotifyUserDenied();
 
         void StartUpdateListener();
 

@@ -9,7 +9,7 @@ namespace WindowsPhonePCApp.Services {
 		private ConcurrentBlockingCircularQueue<ILogItem> concurrentCircularQueue;
 		private readonly TelemetryLogger telemetryLogger;
 		private readonly FileLogger fileLogger;
-		private readonly AutoResetEvent telmetryCompleteEvent = new AutoResetEvent(false);
+		private readonly AutoResetEvent telemetryCompleteEvent = new AutoResetEvent(false);
 		private bool closing;
 
 		public LogService() {
@@ -145,7 +145,7 @@ namespace WindowsPhonePCApp.Services {
 					}
 					this.telemetryLogger.Close();
 				} finally {
-					this.telmetryCompleteEvent.Set();
+					this.telemetryCompleteEvent.Set();
 				}
 			});
 		}
@@ -153,7 +153,7 @@ namespace WindowsPhonePCApp.Services {
 		public void Shutdown() {
 			this.closing = true;
 			this.concurrentCircularQueue.Enqueue(new ClosingLogItem());
-			this.telmetryCompleteEvent.WaitOne(2000);
+			this.telemetryCompleteEvent.WaitOne(2000);
 		}
 
 		private void Log(LogLevel logLevel, string format, params object[] args) {

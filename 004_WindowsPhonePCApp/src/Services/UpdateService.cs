@@ -36,7 +36,7 @@ namespace WindowsPhonePCApp.Services
             this.globalEventUpdateAccepted.Set();
         }
 
-        public void NotigyUserDenied()
+        public void NotifyUserDenied()
         {
             this.globalEventUpdateDenied.Set();
         }

@@ -44,7 +44,7 @@ namespace WindowsPhonePCApp.ViewModels
 
         public ICommand UserRejectCommand
         {
-            get { return this.GetCommand(() => this.updateService.NotigyUserDenied()); }
+            get { return this.GetCommand(() => this.updateService.NotifyUserDenied()); }
         }
     }
 }
