@@ -216,13 +216,13 @@ namespace WindowsPhonePCApp.Services
             }
         }
 
-        private AppInstallTask GetAppInstallTaskByFileName(string Name)
+        private AppInstallTask GetAppInstallTaskByFileName(string fileName)
         {
             AppInstallTask task = null;
             //ToList can copy collection to avoid InvalidOperationException
             foreach (AppInstallTask appInstallTask in appInstallTasks.ToList())
             {
-                if (string.CompareOrdinal(appInstallTask.Name.ToLower(), Name.ToLower()) == 0)
+                if (string.CompareOrdinal(appInstallTask.Name.ToLower(), fileName.ToLower()) == 0)
                 {
                     task = appInstallTask;
                     break;
@@ -624,7 +624,7 @@ namespace WindowsPhonePCApp.Services
             {
                 if (NativeMethods.IsIconic(window))
                 {
-                    NativeMethods.ShowWindow(window, 9);
+                    NativeMethods.ShowWindow(window, NativeMethods.ShowWindowEnum.Restore);
                 }
                 NativeMethods.SetForegroundWindow(window);
             }
