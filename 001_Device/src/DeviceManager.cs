@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Threading;
-using DeviceManagerFactory = AlrolixDeviceManagerLibrary.AlrolixDeviceManagerFactory;
 
 namespace Device
 {
@@ -75,8 +74,8 @@ namespace Device
 
             AsyncQueue = new AsyncQueue("DeviceManager AsyncQueue");
 
-            deviceManagerFactory = new DeviceManagerFactory();
-            IDeviceManagerStatics = (object)deviceManagerFactory as IMtpDeviceManagerStatics;
+            deviceManagerFactory = new AlrolixDeviceManagerFactory();
+            IDeviceManagerStatics = deviceManagerFactory as IMtpDeviceManagerStatics;
             DeviceManagerObj = IDeviceManagerStatics.CurrentInstance;
             this.DeviceEnumerationListener = listener;
             this.DeviceEnumerationListener.EventArrived += this.OnConnectedDevicesChanged;
@@ -230,7 +229,7 @@ namespace Device
             AsyncQueue.QueueWork(w =>
             {
                 // Shutdown any devices we knew about.
-                foreach (Device device in Devices)
+                foreach (IDevice device in Devices)
                 {
                     device.Shutdown();
                 }

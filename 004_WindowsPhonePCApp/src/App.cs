@@ -6,11 +6,11 @@ using System.Windows;
 using System.Windows.Threading;
 using Castor.Telemetry;
 using Device;
+using Shared;
 using WindowsPhonePCApp.Framework;
 using WindowsPhonePCApp.Localization;
 using WindowsPhonePCApp.Services;
 using WindowsPhonePCApp.ViewModels;
-using DIContainer = Shared.Dependency;
 
 namespace WindowsPhonePCApp
 {
@@ -38,8 +38,8 @@ namespace WindowsPhonePCApp
                 return;
             }
 
-            DIContainer.Resolve<IAppInstallService>().Close();
-            DIContainer.Resolve<IUpdateService>().StopUpdateListener();
+            Dependency.Resolve<IAppInstallService>().Close();
+            Dependency.Resolve<IUpdateService>().StopUpdateListener();
             this.logService.Shutdown();
             base.OnExit(e);
         }
@@ -69,31 +69,31 @@ namespace WindowsPhonePCApp
 
                 #region Register Services
 
-                DIContainer.RegisterType<IAppInstallService, AppInstallService>(true);
-                DIContainer.RegisterType<IUpdateService, UpdateService>(true);
-                DIContainer.RegisterType<ISettingService, SettingService>(true);
-                DIContainer.RegisterType<IAppStoreService, AppStoreService>(true);
-                DIContainer.RegisterType<IAppRepositoryService, AppRepositoryService>(true);
-                DIContainer.RegisterType<IDeviceService, DeviceService>(true);
-                DIContainer.RegisterType<IAppDownloadService, AppDownloadService>(true);
-                DIContainer.RegisterType<IViewService, ViewService>(true);
-                DIContainer.RegisterType<ISerializationService, SerializationService>(true);
-                DIContainer.RegisterInstance(Application.Current.Dispatcher);
-                DIContainer.RegisterInstance<ILogService>(logService);
-                DIContainer.RegisterInstance<IDeviceManager>(DeviceManager.CreateInstance());
+                Dependency.RegisterType<IAppInstallService, AppInstallService>(true);
+                Dependency.RegisterType<IUpdateService, UpdateService>(true);
+                Dependency.RegisterType<ISettingService, SettingService>(true);
+                Dependency.RegisterType<IAppStoreService, AppStoreService>(true);
+                Dependency.RegisterType<IAppRepositoryService, AppRepositoryService>(true);
+                Dependency.RegisterType<IDeviceService, DeviceService>(true);
+                Dependency.RegisterType<IAppDownloadService, AppDownloadService>(true);
+                Dependency.RegisterType<IViewService, ViewService>(true);
+                Dependency.RegisterType<ISerializationService, SerializationService>(true);
+                Dependency.RegisterInstance(Application.Current.Dispatcher);
+                Dependency.RegisterInstance<ILogService>(logService);
+                Dependency.RegisterInstance<IDeviceManager>(DeviceManager.CreateInstance());
                 this.servicesRegistered = true;
                 #endregion
 
                 Strings.Culture = Thread.CurrentThread.CurrentCulture;
                 
                 // Ensure we have the app's default downloads directory set
-                var setting = DIContainer.Resolve<ISettingService>();
+                var setting = Dependency.Resolve<ISettingService>();
                 if (string.IsNullOrEmpty(setting.GetAppDefaultFolder()))
                 {
                     setting.SetAppDefaultFolder(SettingHelper.GetDefaultDirectoryForApplication());
                 }
                 this.logService.Start();
-                DIContainer.Resolve<IViewService>().Show<MainWindowViewModel>();
+                Dependency.Resolve<IViewService>().Show<MainWindowViewModel>();
                 // If we are running we want the window to be displayed
                 Utility.NativeMethods.SetForegroundWindow(Process.GetCurrentProcess().MainWindowHandle);
             }
@@ -106,7 +106,7 @@ namespace WindowsPhonePCApp
 
             // Exception handling for ignore exceptions in UI Thread
             this.Dispatcher.UnhandledException += new DispatcherUnhandledExceptionEventHandler(OnDispatcherUnhandledException);
-            DIContainer.Resolve<IUpdateService>().StartUpdateListener();
+            Dependency.Resolve<IUpdateService>().StartUpdateListener();
             this.logService.TelemetryLog("clientOs", Environment.OSVersion.ToString(), TelemetryEvents.Startup);
             base.OnStartup(e);
         }

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using Shared;
 using WindowsPhonePCApp.Framework;
 using WindowsPhonePCApp.Utility;
-using DIContainer = Shared.Dependency;
 
 namespace WindowsPhonePCApp.Services
 {
@@ -21,7 +21,7 @@ namespace WindowsPhonePCApp.Services
         {
             Argument.Check(() => viewModelAction).IsNotNull();
             var window = GetWindow<T>();
-            var dataContext = DIContainer.Resolve<T>();
+            var dataContext = Dependency.Resolve<T>();
             viewModelAction(dataContext);
             SetViewModels(window, dataContext);
             window.Show();
@@ -37,7 +37,7 @@ namespace WindowsPhonePCApp.Services
             Argument.Check(() => viewModelAction).IsNotNull();
 
             var window = GetWindow<T>();
-            var dataContext = DIContainer.Resolve<T>();
+            var dataContext = Dependency.Resolve<T>();
 
             viewModelAction(dataContext);
             SetViewModels(window, dataContext);
@@ -63,7 +63,7 @@ namespace WindowsPhonePCApp.Services
             IEnumerable<UserControl> childUserControls = view.FindLogicalDescendants<UserControl>(false);
             foreach (UserControl childUserControl in childUserControls)
             {
-                var parentViewModel = (ViewModel)dataContext;
+                ViewModel parentViewModel = dataContext;
                 var parentControlList = childUserControl.FindLogicalAncestors<UserControl>(true).Reverse();
                 foreach (UserControl parentControl in parentControlList)
                 {
