@@ -30,7 +30,7 @@ namespace WindowsPhonePCApp.ViewModels
         private string batteryLevel;
         private string phoneOSVersion;
         private BitmapImage image;
-        private int freeMemoryLevel;
+        private int usedMemoryLevel;
         private ulong totalPhonememory;
         private ulong freePhonememory;
         private bool deviceConnected;
@@ -268,13 +268,13 @@ namespace WindowsPhonePCApp.ViewModels
                 TotalPhonememory = device.StorageDevices[ "Phone" ].TotalBytes;
                 FreePhonememory = device.StorageDevices[ "Phone" ].FreeBytes;
                 //Note - TotalPhonememory and FreePhonememory are in bytes, not K.
-                freeMemoryLevel = TotalPhonememory > 0 ? ( int )( ( ( TotalPhonememory - FreePhonememory ) * 100 )/TotalPhonememory) : 0;
+                usedMemoryLevel = TotalPhonememory > 0 ? ( int )( ( ( TotalPhonememory - FreePhonememory ) * 100 )/TotalPhonememory) : 0;
             }
             else
             {
                 TotalPhonememory = 0;
                 FreePhonememory = 0;
-                freeMemoryLevel = 0;
+                usedMemoryLevel = 0;
             }
         }
         #endregion
